@@ -178,7 +178,6 @@ public class CheckpointFlag : MonoBehaviour
 
 public enum BodypartType
 {
-    Hip,
     Torso
 }
 

@@ -10,10 +10,6 @@ namespace AwesomeRitualDaggerRework.Tests
 {
     public class DaggerNetworkTests : PluginTest
     {
-        private readonly Character feeder = GameSpawner.SpawnCharacter("Feeder");
-
-        private readonly Character victim = GameSpawner.SpawnCharacter("Victim");
-
         private readonly Character puller = GameSpawner.SpawnCharacter("Puller");
 
         [Fact]

@@ -28,12 +28,18 @@ namespace AwesomeRitualDaggerRework.Tests
 
         protected readonly GameObject host = new GameObject("BepInEx_Manager");
 
+        protected readonly Character feeder;
+
+        protected readonly Character victim;
+
         private readonly TextWriter console = Console.Out;
 
         protected PluginTest()
         {
             Console.SetOut(log);
             host.AddComponent<Plugin>();
+            feeder = GameSpawner.SpawnCharacter("Feeder");
+            victim = GameSpawner.SpawnCharacter("Victim");
         }
 
         public void Dispose()

@@ -10,10 +10,6 @@ namespace AwesomeRitualDaggerRework.Tests
 {
     public class RitualDaggerTests : PluginTest
     {
-        private readonly Character feeder = GameSpawner.SpawnCharacter("Feeder");
-
-        private readonly Character victim = GameSpawner.SpawnCharacter("Victim");
-
         [Fact]
         public void StartLogsAndPatchesTheGame()
         {
