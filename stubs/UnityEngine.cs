@@ -15,18 +15,10 @@ namespace UnityEngine
 
         public string name { get; set; }
 
+        // Every caller destroys a GameObject.
         public static void Destroy(Object obj)
         {
-            if (obj is GameObject gameObject)
-            {
-                gameObject.DestroyNow();
-                return;
-            }
-
-            if (obj is not null)
-            {
-                obj.destroyed = true;
-            }
+            (obj as GameObject)?.DestroyNow();
         }
 
         public static T[] FindObjectsOfType<T>()
